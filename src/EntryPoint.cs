@@ -21,6 +21,8 @@ namespace GTFOGlobalOffensive
         {
             m_Harmony = new Harmony("com.ixlevel.gsgocore");
             m_Harmony.PatchAll();
+            // Harmony applies only the last of the two [HarmonyPatch] targets on the scoring prefix, so BulletDamage gets it here.
+            m_Harmony.Patch(AccessTools.Method(typeof(Dam_PlayerDamageLimb), nameof(Dam_PlayerDamageLimb.BulletDamage)), prefix: new HarmonyMethod(typeof(Patch), nameof(Patch.Dam_PlayerDamageLimb_Damage)));
             L.Verbose("Applied all patches!");
             // Injected types must be registered before any AddComponent of them in SetupManagers.
             RegisterTypes();

@@ -1,5 +1,4 @@
 using GTFO.API;
-using GTFOGlobalOffensive.Instances;
 using GTFOGlobalOffensive.Managers;
 using GUI;
 using HarmonyLib;

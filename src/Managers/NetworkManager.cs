@@ -1,6 +1,7 @@
 using GameData;
 using GTFO.API;
 using GTFOGlobalOffensive.CustomItems;
+using GTFOGlobalOffensive.LevelGen;
 using Player;
 using SNetwork;
 using System;

@@ -108,11 +108,11 @@ namespace GTFOGlobalOffensive.Managers
              */
 
             GearIDRange standardGear = new GearIDRange(CustomDatablockBase<LevelSpawnedWeaponDatablock>.s_BlocksByID[GameRuleManager.Current.DefaultStandardWeapon].GearJson);
-            GearCategoryDataBlock standardWeaponType = GearCategoryDataBlock.GetBlock(standardGear.GetCompID(eGearComponent.CategoryData));
+            GearCategoryDataBlock standardWeaponType = GearCategoryDataBlock.GetBlock(standardGear.GetCompID(eGearComponent.Category));
             uint archetype = 0;
             switch ((eWeaponFireMode)(int)standardGear.GetCompID(eGearComponent.FireMode))
             {
-                case eWeaponFireMode.SemiAuto:
+                case eWeaponFireMode.Semi:
                     archetype = standardWeaponType.SemiArchetype;
                     break;
                 case eWeaponFireMode.Burst:
@@ -132,11 +132,11 @@ namespace GTFOGlobalOffensive.Managers
             GearIDRange specialWeapon = new GearIDRange(CustomDatablockBase<LevelSpawnedWeaponDatablock>.s_BlocksByID[
                 GameRuleManager.Current.DefaultSpecialWeapon].GearJson
             );
-            var specialWeaponType = GearCategoryDataBlock.GetBlock(specialWeapon.GetCompID(eGearComponent.CategoryData));
+            var specialWeaponType = GearCategoryDataBlock.GetBlock(specialWeapon.GetCompID(eGearComponent.Category));
             uint archetypeSpecial;
             switch ((eWeaponFireMode)(int)specialWeapon.GetCompID(eGearComponent.FireMode))
             {
-                case eWeaponFireMode.SemiAuto:
+                case eWeaponFireMode.Semi:
                     archetypeSpecial = specialWeaponType.SemiArchetype;
                     break;
                 case eWeaponFireMode.Burst:

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using static DamageUtil;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
+using GTFOGlobalOffensive.Enums;
 
 namespace GTFOGlobalOffensive.Utils
 {
@@ -11,7 +12,7 @@ namespace GTFOGlobalOffensive.Utils
         /// Essentially a copy of GTFO's explosion damage util, but modified to attribute damage to a player.
         /// Prevents the numerous annoyances of functions responding to NULL agent, like radar pings.
         /// </summary>
-        public static void AttributableExplosionDamageCapsule(Player.PlayerAgent sourceAgent, IDamageable sourceDamageable, Vector3 sourcePos, Vector3 sourceDir, float radius, float distanceMin, float distanceMax, float minDamage, float maxDamage, int targetMask, int blockMask, bool addForce, float explosionForce, ExplosionDamageType damageType)
+        public static void AttributableExplosionDamageCapsule(Player.PlayerAgent sourceAgent, IDamageable sourceDamageable, Vector3 sourcePos, Vector3 sourceDir, float radius, float distanceMin, float distanceMax, float minDamage, float maxDamage, int targetMask, int blockMask, bool addForce, float explosionForce, ExplosionDamageType damageType = ExplosionDamageType.Bullet)
         {
             Vector3 point = sourcePos + sourceDir * distanceMax;
             int num = Physics.OverlapCapsuleNonAlloc(sourcePos, point, radius, s_tempColliders, targetMask);

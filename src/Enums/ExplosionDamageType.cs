@@ -1,0 +1,8 @@
+namespace GTFOGlobalOffensive.Enums
+{
+    public enum ExplosionDamageType
+    {
+        Bullet,
+        Glue
+    }
+}

@@ -1,0 +1,8 @@
+namespace GTFOGlobalOffensive.GameModes
+{
+    public struct MinMax
+    {
+        public float Min;
+        public float Max;
+    }
+}
