@@ -94,9 +94,7 @@ namespace GTFOGlobalOffensive
             GameObject.Instantiate(AssetAPI.GetLoadedAsset<GameObject>($"Assets/AssetBundles/AdvPlayerHitbox/HeadCol.prefab"), originalDamageCollider.transform.Find($"PlayerCharacter_rig/Root/Hip/Spine1/Spine2/Spine3/Neck/Head"));
             GameObject.Instantiate(AssetAPI.GetLoadedAsset<GameObject>($"Assets/AssetBundles/AdvPlayerHitbox/HipCol.prefab"), originalDamageCollider.transform.Find($"PlayerCharacter_rig/Root/Hip"));
             GameObject.Instantiate(AssetAPI.GetLoadedAsset<GameObject>($"Assets/AssetBundles/AdvPlayerHitbox/Spine1Col.prefab"), originalDamageCollider.transform.Find($"PlayerCharacter_rig/Root/Hip/Spine1"));
-            // This path skips Hip/Spine1/Spine2, so it resolves only if the rig has a Spine3
-            // directly under Root.
-            GameObject.Instantiate(AssetAPI.GetLoadedAsset<GameObject>($"Assets/AssetBundles/AdvPlayerHitbox/Spine2Col.prefab"), originalDamageCollider.transform.Find($"PlayerCharacter_rig/Root/Spine3"));
+            GameObject.Instantiate(AssetAPI.GetLoadedAsset<GameObject>($"Assets/AssetBundles/AdvPlayerHitbox/Spine2Col.prefab"), originalDamageCollider.transform.Find($"PlayerCharacter_rig/Root/Hip/Spine1/Spine2"));
             GameObject.Instantiate(AssetAPI.GetLoadedAsset<GameObject>($"Assets/AssetBundles/AdvPlayerHitbox/LeftLowerArmCol.prefab"), originalDamageCollider.transform.Find($"PlayerCharacter_rig/Root/Hip/Spine1/Spine2/Spine3/LeftShoulder/LeftUpperArm/LeftLowerArm"));
             GameObject.Instantiate(AssetAPI.GetLoadedAsset<GameObject>($"Assets/AssetBundles/AdvPlayerHitbox/LeftUpperArmCol.prefab"), originalDamageCollider.transform.Find($"PlayerCharacter_rig/Root/Hip/Spine1/Spine2/Spine3/LeftShoulder/LeftUpperArm"));
             GameObject.Instantiate(AssetAPI.GetLoadedAsset<GameObject>($"Assets/AssetBundles/AdvPlayerHitbox/LeftLowerLegCol.prefab"), originalDamageCollider.transform.Find($"PlayerCharacter_rig/Root/Hip/LeftUpperLeg/LeftLowerLeg"));

@@ -1,4 +1,6 @@
+using Player;
 using Stubs;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -9,5 +11,16 @@ namespace GSGOCore.Tests
     public abstract class PluginTest
     {
         protected PluginTest() => Host.Start();
+
+        /// <summary>A new arena with the local player 0 ("Alice") and player 1 ("Bob") at the first two spawn points.</summary>
+        protected static (PlayerAgent Local, PlayerAgent Other) NewArena(bool isMaster = true)
+        {
+            var arena = Host.NewLevel(isMaster);
+            return (Host.SpawnPlayer(0, "Alice", true, arena.m_spawnPoints[0].position),
+                    Host.SpawnPlayer(1, "Bob", false, arena.m_spawnPoints[1].position));
+        }
+
+        protected static T Limb<T>(PlayerAgent player, string limb) where T : Component =>
+            player.transform.Find("PlayerCharacter_rig/Root/" + System.Array.Find(Host.Limbs, l => l.EndsWith("/" + limb))).GetComponent<T>();
     }
 }
