@@ -18,7 +18,7 @@ Console.WriteLine("  Power:    " + string.Join(", ", ItemSpawningManager.PowerWe
 // The arena: the local master and one other player, then the expedition starts.
 var arena = Host.NewLevel(isMaster: true);
 var alice = Host.SpawnPlayer(0, "Alice", true, arena.m_spawnPoints[0].position);
-var bob = Host.SpawnPlayer(1, "Bob", false, arena.m_spawnPoints[1].position);
+var bob = Host.SpawnPlayer(1, "Bob", false, arena.m_spawnPoints[1].position, isBot: true);
 Host.StartExpedition();
 
 Console.WriteLine("Expedition started. Weapon pickups:");
@@ -30,3 +30,21 @@ foreach (var marker in arena.GetComponentsInChildren<GTFOGlobalOffensive.LevelGe
 }
 foreach (var agent in UnityEngine.Object.FindObjectsOfType<Enemies.EnemyAgent>())
     Console.WriteLine($"Tracking agent {agent.EnemyDataID} follows {agent.transform.parent.name}, colliders {(agent.GetComponent<UnityEngine.Collider>().enabled ? "on" : "off")}, god mode {(GTFOGlobalOffensive.Patch.s_Godmode ? "on" : "off")}");
+
+// Event 5001 ends god mode; player 0 shoots player 1 until it is downed.
+Host.RunWardenEvent(5001);
+Host.Tick(0.1f);
+Console.WriteLine($"Event 5001: god mode {(GTFOGlobalOffensive.Patch.s_Godmode ? "on" : "off")}, {alice.Owner.NickName} at {alice.transform.position} wielding {alice.Inventory.WieldedItem.GearIDRange.PublicGearName}");
+var spine = bob.transform.Find("PlayerCharacter_rig/Root/Hip/Spine1/c_Spine1").GetComponent<Dam_PlayerDamageLimb>();
+for (int shot = 1; bob.Locomotion.m_currentStateEnum != Player.PlayerLocomotion.PLOC_State.Downed; shot++)
+{
+    spine.BulletDamage(10, alice, spine.transform.position, UnityEngine.Vector3.up, UnityEngine.Vector3.up);
+    Console.WriteLine($"Shot {shot}: {bob.Owner.NickName} health {bob.Damage.Health:0.#}");
+}
+var feed = GuiManager.PlayerLayer.m_gameEventLog.m_logItems;
+Console.WriteLine("Kill feed: " + feed[feed.Count - 1].transform.FindChild("text").GetComponent<TextMeshPro>().text);
+Console.WriteLine(GuiManager.PlayerLayer.m_wardenObjective.m_header.text + ":");
+Console.Write(GuiManager.PlayerLayer.m_wardenObjective.m_items);
+
+Host.Tick(GTFOGlobalOffensive.GameModes.GameRuleManager.Current.RespawnTime + 0.5f);
+Console.WriteLine($"{bob.Owner.NickName} respawned: {bob.Locomotion.m_currentStateEnum} at {bob.transform.position}, health {bob.Damage.Health}/{bob.Damage.HealthMax}, carrying {bob.Inventory.WieldedItem.name}");

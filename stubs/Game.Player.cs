@@ -115,7 +115,8 @@ namespace Player
             if (m_Items.TryGetValue(slot, out var old)) UnityEngine.Object.Destroy(old.Instance.gameObject);
             var item = new GameObject(gear.PublicGearName ?? "Gear").AddComponent<ItemEquippable>();
             item.GearIDRange = gear;
-            onDone?.Invoke(m_Items[slot] = new BackpackItem { Instance = item });
+            m_Items[slot] = new BackpackItem { Instance = item };
+            onDone?.Invoke(m_Items[slot]);
         }
     }
 

@@ -37,7 +37,7 @@ public class Dam_PlayerDamageBase : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnIncomingDamage(float damage, Agent source)
     {
-        Health -= damage;
+        Health = Math.Max(0, Health - damage);
         if (Health <= 0 && Owner.Locomotion.m_currentStateEnum != PlayerLocomotion.PLOC_State.Downed)
             Owner.Locomotion.ChangeState(PlayerLocomotion.PLOC_State.Downed);
     }
@@ -190,7 +190,7 @@ public static class CellSound
 
 public static class EnvironmentStateManager
 {
-    public static (uint FogData, float Duration, eDimensionIndex Dimension)? LastFogTransition { get; internal set; }
+    public static (uint FogData, float Duration, eDimensionIndex Dimension)? LastFogTransition { get; set; }
     public static void AttemptStartFogTransition(uint fogData, float duration, eDimensionIndex dimension) => LastFogTransition = (fogData, duration, dimension);
 }
 

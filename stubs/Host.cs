@@ -141,9 +141,9 @@ namespace Stubs
         /// <summary>Clears the previous level and its players, then builds dimension 1 with spawn points and pickup markers.</summary>
         public static LG_Dimension NewLevel(bool isMaster = true, int seed = 7, int spawnPoints = 4, int pickupMarkers = 3)
         {
+            foreach (var player in PlayerManager.PlayerAgentsInLevel.ToList()) player.OnDespawn();
             foreach (var go in GameObject.s_Scene.Where(go => go.m_Serial > s_StartSerial && go.transform.parent == null).ToList()) UnityEngine.Object.Destroy(go);
             MonoBehaviour.StopEveryRoutine();
-            PlayerManager.PlayerAgentsInLevel.Clear();
             PlayerBackpackManager.s_Backpacks.Clear();
             NetworkAPI.Sent.Clear();
             SNet.IsMaster = isMaster;
@@ -189,6 +189,8 @@ namespace Stubs
                 limb.AddComponent<Dam_PlayerDamageLimb>().m_base = agent.Damage;
             }
 
+            PlayerBackpackManager.GetBackpack(agent.Owner).SpawnAndEquipGearAsync(InventorySlot.GearStandard, new Gear.GearIDRange(), null);
+            agent.Sync.WantsToWieldSlot(InventorySlot.GearStandard);
             PlayerManager.PlayerAgentsInLevel.Add(agent);
             if (isLocal) PlayerManager.s_LocalPlayer = agent;
             agent.Setup(characterID);
