@@ -86,7 +86,7 @@ namespace Gear
         }
 
         public pGearIDRangePacket GetPacketStruct() => new() { Comps = new GearComponentCollection { Values = (uint[])m_Comps.Clone() } };
-        public void ApplyCompIDs(GearComponentCollection comps) => m_Comps = (uint[])comps.Values.Clone();
+        public void ApplyCompIDs(GearComponentCollection comps) => m_Comps = (uint[])comps.Values?.Clone() ?? new uint[32];
     }
 
     public static class GearManager

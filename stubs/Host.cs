@@ -32,6 +32,8 @@ namespace Stubs
         /// <summary>The twelve limbs (c_*) of a player's rig, one by each bone but Spine2, whose limb sits on Spine3.</summary>
         public static readonly string[] Limbs = Bones.Select(b => b.EndsWith("Spine2") ? b + "/Spine3/c_Spine3" : b + "/c_" + (b == "Hip" ? "Hips" : b.Split('/').Last())).ToArray();
 
+        /// <summary>The game's starting pistol, which every player spawns holding.</summary>
+        private const string StarterGear = "{\"Packet\":{\"Comps\":{\"a\":{\"c\":2,\"v\":8},\"b\":{\"c\":3,\"v\":108}},\"publicName\":{\"data\":\"Starter Pistol\"}}}";
         public const string SentryPrefab = "ASSETS/ASSETPREFABS/ITEMS/TOOLS/SENTRYGUN/SENTRYGUNINSTANCE.PREFAB";
         public const string TripminePrefab = "Assets/AssetPrefabs/FX_Effects/FX_Tripmine.prefab";
 
@@ -189,7 +191,7 @@ namespace Stubs
                 limb.AddComponent<Dam_PlayerDamageLimb>().m_base = agent.Damage;
             }
 
-            PlayerBackpackManager.GetBackpack(agent.Owner).SpawnAndEquipGearAsync(InventorySlot.GearStandard, new Gear.GearIDRange(), null);
+            PlayerBackpackManager.GetBackpack(agent.Owner).SpawnAndEquipGearAsync(InventorySlot.GearStandard, new Gear.GearIDRange(StarterGear), null);
             agent.Sync.WantsToWieldSlot(InventorySlot.GearStandard);
             PlayerManager.PlayerAgentsInLevel.Add(agent);
             if (isLocal) PlayerManager.s_LocalPlayer = agent;

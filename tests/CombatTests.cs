@@ -20,16 +20,6 @@ namespace GSGOCore.Tests
     {
         private static readonly Vector3 HitPosition = new(1, 2, 3);
 
-        /// <summary>Starts the expedition, then ends god mode with event 5001, as a round begins.</summary>
-        private static (PlayerAgent Local, PlayerAgent Other) StartRound(bool isMaster = true)
-        {
-            var players = NewArena(isMaster);
-            Host.StartExpedition();
-            Host.RunWardenEvent(5001);
-            Host.Tick(0.1f);
-            return players;
-        }
-
         private static void Shoot(PlayerAgent shooter, PlayerAgent target, string limb, float dam) =>
             Limb<Dam_PlayerDamageLimb>(target, limb).BulletDamage(dam, shooter, HitPosition, Vector3.up, Vector3.up);
 
@@ -37,8 +27,6 @@ namespace GSGOCore.Tests
         {
             for (int shot = 0; shot < 10 && target.Locomotion.m_currentStateEnum != PLOC_State.Downed; shot++) Shoot(shooter, target, "c_Spine1", 10);
         }
-
-        private static int Score(PlayerAgent player, ScoreManager.ScoreType type) => ScoreManager.Current.GetPlayerScore(player, type);
 
         [Fact]
         public void GodModeZeroesDamageUntilEvent5001AndHitReactionsAreQuartered()

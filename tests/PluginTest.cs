@@ -1,3 +1,4 @@
+using GTFOGlobalOffensive.Managers;
 using Player;
 using Stubs;
 using UnityEngine;
@@ -19,6 +20,18 @@ namespace GSGOCore.Tests
             return (Host.SpawnPlayer(0, "Alice", true, arena.m_spawnPoints[0].position),
                     Host.SpawnPlayer(1, "Bob", false, arena.m_spawnPoints[1].position));
         }
+
+        /// <summary>Starts the expedition, then ends god mode with event 5001, as a round begins.</summary>
+        protected static (PlayerAgent Local, PlayerAgent Other) StartRound(bool isMaster = true)
+        {
+            var players = NewArena(isMaster);
+            Host.StartExpedition();
+            Host.RunWardenEvent(5001);
+            Host.Tick(0.1f);
+            return players;
+        }
+
+        protected static int Score(PlayerAgent player, ScoreManager.ScoreType type) => ScoreManager.Current.GetPlayerScore(player, type);
 
         protected static T Limb<T>(PlayerAgent player, string limb) where T : Component =>
             player.transform.Find("PlayerCharacter_rig/Root/" + System.Array.Find(Host.Limbs, l => l.EndsWith("/" + limb))).GetComponent<T>();

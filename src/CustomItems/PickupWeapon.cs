@@ -215,9 +215,7 @@ namespace GTFOGlobalOffensive.CustomItems
 
             if(player.IsLocallyOwned)
             {
-                // A grab equips with 0 clip and 0 reserve, unlike a swap, which passes the
-                // pickup's stored ammo.
-                PVPGameplayManager.Current.LocalPlayerEquipWeapon(WeaponSlot, m_GearModel.GearIDRange, 0, 0);
+                PVPGameplayManager.Current.LocalPlayerEquipWeapon(WeaponSlot, m_GearModel.GearIDRange, m_ClipCapacity, m_ReserveCapacity);
             }
 
             if (m_GearModel != null) Destroy(m_GearModel.gameObject);

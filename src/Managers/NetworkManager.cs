@@ -71,6 +71,10 @@ namespace GTFOGlobalOffensive.Managers
 
         public static void RefreshPlayerInventory(ulong x, int playerIdx)
         {
+            if (playerIdx < 0 || playerIdx >= PlayerManager.PlayerAgentsInLevel.Count)
+                return;
+
+            PVPGameplayManager.Current.RefreshPlayerInventory(PlayerManager.PlayerAgentsInLevel[playerIdx]);
         }
 
         public static void SyncPickupWeapon(ulong x, PickupWeapon.pPickupWeapon data)
