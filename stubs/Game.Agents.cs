@@ -9,7 +9,7 @@ using UnityEngine.AI;
 
 namespace Agents
 {
-    public enum AgentMode { Off, Agressive }
+    public enum AgentMode { Agressive }
 
     public class Agent : MonoBehaviour
     {

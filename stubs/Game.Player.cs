@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace Player
 {
-    public enum InventorySlot { None, GearStandard, GearSpecial, GearClass, GearMelee }
+    public enum InventorySlot { None, GearStandard, GearSpecial, GearClass }
 
     public class PlayerAgent : Agent
     {
@@ -135,7 +135,7 @@ namespace Player
 
     public class PlayerLocomotion
     {
-        public enum PLOC_State { Stand, Crouch, Downed }
+        public enum PLOC_State { Stand, Downed }
 
         private readonly PLOC_Downed m_Downed;
         internal PlayerLocomotion(PlayerAgent owner) => m_Downed = new PLOC_Downed(owner);

@@ -17,7 +17,7 @@ public enum eDimensionIndex { Reality, Dimension_1 }
 public enum DamageNoiseLevel { None }
 public enum AgentModifier { ExplosiveResistance }
 public enum NM_NoiseType { Detectable }
-public enum eGameEventChatLogType { GameEvent, Extraction }
+public enum eGameEventChatLogType { Extraction }
 public enum eGearIconType { Icon }
 
 public class AIG_CourseNode { }

@@ -38,7 +38,7 @@ namespace UnityEngine
             var copies = new List<Component>();
             GameObject Copy(GameObject from, Transform to)
             {
-                var go = new GameObject(from.name) { layer = from.layer, activeSelf = from.activeSelf };
+                var go = new GameObject(from.name) { layer = from.layer };
                 go.transform.parent = to;
                 go.transform.localPosition = from.transform.localPosition;
                 go.transform.localRotation = from.transform.localRotation;
@@ -76,7 +76,6 @@ namespace UnityEngine
         internal readonly int m_Serial = ++s_Serial;
         internal bool m_IsAsset;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -86,12 +85,9 @@ namespace UnityEngine
         }
 
         public int layer { get; set; }
-        public bool activeSelf { get; set; } = true;
         public Transform transform { get; }
-        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        internal bool InWorld => activeInHierarchy && !transform.root.gameObject.m_IsAsset;
-
-        public void SetActive(bool value) => activeSelf = value;
+        /// <summary>In the scene, not part of a loaded asset.</summary>
+        internal bool InWorld => !transform.root.gameObject.m_IsAsset;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -304,14 +300,13 @@ namespace UnityEngine
         public void AddForce(Vector3 force, ForceMode mode) => velocity += force * (1f / mass);
     }
 
-    public enum ForceMode { Force, Impulse }
+    public enum ForceMode { Impulse }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere, Capsule, Cube }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public static class Physics
@@ -357,7 +352,7 @@ namespace UnityEngine
                 if (hit < 0) hit = along >= 0 ? 0 : -1;
                 if (hit < 0 || hit > maxDistance || hit >= best) continue;
                 best = hit;
-                hitInfo = new RaycastHit { collider = c, distance = hit };
+                hitInfo = new RaycastHit { collider = c };
             }
             return hitInfo.collider != null;
         }
@@ -367,8 +362,8 @@ namespace UnityEngine
     {
         private static readonly string[] s_Names =
         {
-            "Default", "TransparentFX", "Ignore Raycast", "PlayerSynced", "Water", "UI", "Default_NoGraph", "Default_BlockGraph",
-            "EnemyDamagable", "EnemyDead", "Dynamic", "Debris", "ProjectileBlocker", "GlueGunProjectile", "PlayerMover", "Interaction",
+            "Default", "PlayerSynced", "UI", "Default_NoGraph", "Default_BlockGraph", "EnemyDamagable", "EnemyDead", "Dynamic",
+            "Debris", "ProjectileBlocker", "GlueGunProjectile",
         };
 
         public static int NameToLayer(string layerName) => Array.IndexOf(s_Names, layerName);
@@ -412,7 +407,6 @@ namespace UnityEngine
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
         public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
     }
