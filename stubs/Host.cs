@@ -156,9 +156,10 @@ namespace Stubs
             floor.m_dimensions.Add(new LevelGeneration.Dimension { DimensionIndex = eDimensionIndex.Reality });
             floor.m_dimensions.Add(new LevelGeneration.Dimension { DimensionIndex = eDimensionIndex.Dimension_1, DimensionLevel = Arena });
             for (int i = 0; i < spawnPoints; i++)
+            {
                 Arena.m_spawnPoints.Add(MakePath(Arena.transform, "SpawnPoint_" + i));
-            for (int i = 0; i < spawnPoints; i++)
                 Arena.m_spawnPoints[i].localPosition = new Vector3(10 * i, 0, 0);
+            }
             for (int i = 0; i < pickupMarkers; i++)
                 MakePath(Arena.transform, "PickupMarker_" + i).gameObject.AddComponent(PluginAssembly.GetType("GTFOGlobalOffensive.LevelGen.WeaponPickupMarker"));
             return Arena;
