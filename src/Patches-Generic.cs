@@ -339,10 +339,7 @@ namespace GTFOGlobalOffensive
 
             if (source == null || target == null) return;
 
-            // Uses the raw limb multiplier without the friendly-fire multiplier, so this test can
-            // differ from the damage actually applied. Example: health 10 with 6 damage to a head
-            // limb gives 12, which counts as fatal.
-            bool isFatal = target.Damage.Health < dam * __instance.m_damageMultiplier;
+            bool isFatal = target.Damage.Health < dam * __instance.m_damageMultiplier * __instance.m_base.m_playerData.friendlyFireMulti;
 
 
             // Setting Alive to false at once means a second hit in the same frame fails the Alive

@@ -136,6 +136,16 @@ namespace GSGOCore.Tests
             kills = Score(local, ScoreManager.ScoreType.Kills);
             for (int hit = 0; hit < 10 && other.Alive; hit++) Limb<Dam_PlayerDamageLimb>(other, "c_Hips").MeleeDamage(10, local, HitPosition, Vector3.up);
             Assert.Equal(kills + 1, Score(local, ScoreManager.ScoreType.Kills));
+
+            (local, other) = StartRound();
+            kills = Score(local, ScoreManager.ScoreType.Kills);
+            var playerData = PlayerDataBlock.GetBlock(1);
+            playerData.friendlyFireMulti = 0.5f;
+            try { Shoot(local, other, "c_Head", 13); }
+            finally { playerData.friendlyFireMulti = 1f; }
+            Assert.Equal(other.Damage.HealthMax - 13, other.Damage.Health);
+            Assert.True(other.Alive);
+            Assert.Equal(kills, Score(local, ScoreManager.ScoreType.Kills));
         }
 
         [Fact]
