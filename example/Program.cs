@@ -24,8 +24,8 @@ Host.StartExpedition();
 Console.WriteLine("Expedition started. Weapon pickups:");
 foreach (var marker in arena.GetComponentsInChildren<GTFOGlobalOffensive.LevelGen.WeaponPickupMarker>())
 {
-    var tier = ItemSpawningManager.WeakWeapons.Contains(marker.GetRandomGear()) ? "Weak"
-        : ItemSpawningManager.StandardWeapons.Contains(marker.GetRandomGear()) ? "Standard" : "Power";
+    var gear = marker.GetRandomGear();
+    var tier = ItemSpawningManager.WeakWeapons.Contains(gear) ? "Weak" : ItemSpawningManager.StandardWeapons.Contains(gear) ? "Standard" : "Power";
     Console.WriteLine($"  #{marker.Weapon.Index} {tier,-8} {marker.Weapon.rf_m_Interaction.Value.Text}");
 }
 foreach (var agent in UnityEngine.Object.FindObjectsOfType<Enemies.EnemyAgent>())

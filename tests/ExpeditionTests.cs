@@ -15,8 +15,6 @@ namespace GSGOCore.Tests
 {
     public class ExpeditionTests : PluginTest
     {
-        private static readonly int PlayerSynced = LayerMask.NameToLayer("PlayerSynced");
-
         [Fact]
         public void HitboxesSitUnderTheirBonesAndTheSentryGetsItsDamageSphere()
         {
@@ -58,9 +56,7 @@ namespace GSGOCore.Tests
                 Assert.Same(markers[i], pickup.SpawnPoint);
                 var interaction = pickup.rf_m_Interaction.Value;
                 Assert.True(interaction.IsActive);
-                var tier = new[] { ItemSpawningManager.WeakWeapons, ItemSpawningManager.StandardWeapons, ItemSpawningManager.PowerWeapons }
-                    .Single(list => list.Contains(markers[i].GetRandomGear()));
-                Assert.Contains(tier, g => interaction.Text == "Pick up " + g.PublicGearName);
+                Assert.Contains(TierOf(markers[i]), g => interaction.Text == "Pick up " + g.PublicGearName);
                 Assert.Contains(NetworkAPI.Sent, e => e.Name == "SyncPickupWeapon" && ((PickupWeapon.pPickupWeapon)e.Payload).Index == i);
             }
         }

@@ -15,8 +15,6 @@ namespace GSGOCore.Tests
 {
     public class ItemTests : PluginTest
     {
-        private static readonly int PlayerSynced = LayerMask.NameToLayer("PlayerSynced");
-
         private static PickupWeapon Pickup(int index) => ItemSpawningManager.Current.WeaponPickupMarkers[index].Weapon;
         private static PickupWeapon.pPickupWeapon LastSync() => (PickupWeapon.pPickupWeapon)NetworkAPI.Sent.Last(e => e.Name == "SyncPickupWeapon").Payload;
         private static GearPartHolder Model(PickupWeapon pickup) => pickup.rf_m_GearModelRoot.Value.GetComponentsInChildren<GearPartHolder>().Single();
@@ -53,9 +51,7 @@ namespace GSGOCore.Tests
 
             Host.Tick(GameRuleManager.Current.WeaponRespawnTime + 0.1f);
             Assert.False(LastSync().Disable);
-            var tier = new[] { ItemSpawningManager.WeakWeapons, ItemSpawningManager.StandardWeapons, ItemSpawningManager.PowerWeapons }
-                .Single(list => list.Contains(pickup.SpawnPoint.GetRandomGear()));
-            Assert.Contains(Model(pickup).GearIDRange, tier);
+            Assert.Contains(Model(pickup).GearIDRange, TierOf(pickup.SpawnPoint));
         }
 
         [Fact]

@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
+using Gear;
+using GTFOGlobalOffensive.LevelGen;
 using GTFOGlobalOffensive.Managers;
 using Player;
 using Stubs;
@@ -30,6 +34,12 @@ namespace GSGOCore.Tests
             Host.Tick(0.1f);
             return players;
         }
+
+        protected static readonly int PlayerSynced = LayerMask.NameToLayer("PlayerSynced");
+
+        /// <summary>The tier list that the marker draws its weapons from.</summary>
+        protected static List<GearIDRange> TierOf(WeaponPickupMarker marker) =>
+            new[] { ItemSpawningManager.WeakWeapons, ItemSpawningManager.StandardWeapons, ItemSpawningManager.PowerWeapons }.Single(list => list.Contains(marker.GetRandomGear()));
 
         protected static int Score(PlayerAgent player, ScoreManager.ScoreType type) => ScoreManager.Current.GetPlayerScore(player, type);
 
