@@ -342,9 +342,9 @@ namespace GTFOGlobalOffensive
             bool isFatal = target.Damage.Health < dam * __instance.m_damageMultiplier * __instance.m_base.m_playerData.friendlyFireMulti;
 
 
-            // Setting Alive to false at once means a second hit in the same frame fails the Alive
-            // test, and counts again only if Health is still above zero.
-            if ((target.Alive || target.Damage.Health > 0) && isFatal)
+            // Setting Alive to false at once means a second hit in the same frame, before health
+            // syncs, fails the Alive test and is not counted again.
+            if (target.Alive && isFatal)
             {
                 // Score updates go here
                 target.Alive = false;
@@ -660,8 +660,8 @@ namespace GTFOGlobalOffensive
 
         public float GetHealthRel()
         {
-            // Returns absolute health, not a 0 to 1 fraction, with a starting value of 25.
-            return Health;
+            // Health as a 0 to 1 fraction of the starting value of 25.
+            return Health / 25f;
         }
 
         public void DestroySentrygun()
@@ -687,10 +687,11 @@ namespace GTFOGlobalOffensive
             }
             set
             {
+                bool wasAlive = m_Health > 0f;
                 m_Health = value;
-                // Any setter write that brings health to zero or below destroys the gun, so
-                // repeated hits after that call DestroySentrygun again.
-                if (m_Health <= 0f)
+                // Only the write that brings health to zero or below destroys the gun, so later
+                // hits don't explode or despawn it again.
+                if (wasAlive && m_Health <= 0f)
                     DestroySentrygun();
             }
         }

@@ -97,6 +97,13 @@ namespace GSGOCore.Tests
                 Assert.Equal(weapon.GetMaxClip(), weapon.GetCurrentClip());
                 Assert.Equal(slot == InventorySlot.GearStandard ? rules.StandardAmmo.DefaultRelativeValue : rules.SpecialAmmo.DefaultRelativeValue, reserve.AmmoInPack);
             }
+
+            other.Owner.IsBot = true;
+            ShootUntilDowned(local, other);
+            backpack.AmmoStorage.ClassAmmo.AmmoInPack = 3;
+            Host.Tick(rules.RespawnTime + 0.5f);
+            Assert.Equal(PLOC_State.Stand, other.Locomotion.m_currentStateEnum);
+            Assert.Equal((3f, rules.ClassAmmo.DefaultRelativeValue), (backpack.AmmoStorage.ClassAmmo.AmmoInPack, PlayerBackpackManager.GetBackpack(other.Owner).AmmoStorage.ClassAmmo.AmmoInPack));
         }
 
         [Fact]
@@ -132,6 +139,11 @@ namespace GSGOCore.Tests
             Assert.Equal("Score Board", GuiManager.PlayerLayer.m_wardenObjective.m_header.text);
             Assert.Equal("Alice".PadRight(24) + $"| {kills + 1}\n" + "Bob".PadRight(24) + $"| {Score(other, ScoreManager.ScoreType.Kills)}\n", GuiManager.PlayerLayer.m_wardenObjective.m_items);
 
+            // Bob's health is back up, as a remote player's is until it syncs: another fatal hit scores no second kill.
+            other.Damage.AddHealth(other.Damage.HealthMax, null);
+            Shoot(local, other, "c_Head", 20);
+            Assert.Equal(kills + 1, Score(local, ScoreManager.ScoreType.Kills));
+
             (local, other) = StartRound();
             kills = Score(local, ScoreManager.ScoreType.Kills);
             for (int hit = 0; hit < 10 && other.Alive; hit++) Limb<Dam_PlayerDamageLimb>(other, "c_Hips").MeleeDamage(10, local, HitPosition, Vector3.up);
@@ -158,8 +170,9 @@ namespace GSGOCore.Tests
             var sent = (NetworkManager.pScoreData)NetworkAPI.Sent.Single(e => e.Name == "SendScoreData").Payload;
             Assert.Equal((0, ScoreManager.ScoreType.Kills, 1), (sent.playerIdx, sent.scoreType, sent.scoreValue));
 
+            PlayerManager.PlayerAgentsInLevel.Reverse();
             Host.Receive("UpdateScore", new NetworkManager.pScoreboard { scoreData_0 = new ScoreManager.ScoreData { Kills = 4 }, scoreData_1 = new ScoreManager.ScoreData { Kills = 2 } });
-            Assert.Equal("Alice".PadRight(24) + "| 4\n" + "Bob".PadRight(24) + "| 2\n", GuiManager.PlayerLayer.m_wardenObjective.m_items);
+            Assert.Equal("Bob".PadRight(24) + "| 2\n" + "Alice".PadRight(24) + "| 4\n", GuiManager.PlayerLayer.m_wardenObjective.m_items);
             Host.Receive("SendScoreData", sent);
             Assert.Equal(4, Score(local, ScoreManager.ScoreType.Kills));
 

@@ -77,6 +77,7 @@ namespace GSGOCore.Tests
         {
             var (local, other) = NewArena();
             var enemy = EnemyAllocator.Current.SpawnEnemy(5, null, Agents.AgentMode.Agressive, Vector3.zero, default, null);
+            PlayerManager.PlayerAgentsInLevel.Reverse();
             NetworkManager.SpawnTrackingAgentOnPlayer(0, 0);
             NetworkManager.SpawnTrackingAgentOnPlayer(0, 1);
             var own = local.GetComponentsInChildren<EnemyAgent>()[0];

@@ -48,10 +48,12 @@ namespace GSGOCore.Tests
             Assert.Equal(stored.ReserveCap, PlayerBackpackManager.LocalBackpack.AmmoStorage.SpecialAmmo.AmmoInPack);
             Assert.True(LastSync().Disable);
             Assert.Null(Model(pickup).GearIDRange);
+            Assert.False(pickup.rf_m_Interaction.Value.IsActive);
 
             Host.Tick(GameRuleManager.Current.WeaponRespawnTime + 0.1f);
             Assert.False(LastSync().Disable);
             Assert.Contains(Model(pickup).GearIDRange, TierOf(pickup.SpawnPoint));
+            Assert.True(pickup.rf_m_Interaction.Value.IsActive);
         }
 
         [Fact]
@@ -194,6 +196,11 @@ namespace GSGOCore.Tests
             finally { AgentModifierManager.Modifiers.Clear(); }
             Assert.Equal(full * 0.5f, bob.Damage.HealthMax - bob.Damage.Health, 3);
 
+            float sentryHealth = sentry.Health;
+            (mine.m_damageMin, mine.m_distanceMin) = (1, 1.5f);
+            mine.DoExplode(0);
+            Assert.Equal(sentryHealth - mine.m_damageMax, sentry.Health, 3);
+
             int kills = Score(local, ScoreManager.ScoreType.Kills);
             mine.m_damageMax = 1000;
             mine.DoExplode(0);
@@ -228,6 +235,7 @@ namespace GSGOCore.Tests
             Host.Receive("RefreshPlayerInventory", 2);
             Host.Receive("RefreshPlayerInventory", -1);
             Assert.Equal((health, 3f), (local.Damage.Health, ammo.AmmoInPack));
+            PlayerManager.PlayerAgentsInLevel.Reverse();
             Host.Receive("RefreshPlayerInventory", 0);
             Assert.Equal((local.Damage.HealthMax, GameRuleManager.Current.ClassAmmo.DefaultRelativeValue), (local.Damage.Health, ammo.AmmoInPack));
         }

@@ -62,6 +62,10 @@ namespace GSGOCore.Tests
                 var written = JsonSerializer.Deserialize<LevelSpawnedWeaponDatablock[]>(File.ReadAllText(Path.Combine(folder, "CustomData_LevelSpawnedWeaponDatablock.json")));
                 Assert.Equal(new LevelSpawnedWeaponDatablock().GearJson, Assert.Single(written).GearJson);
                 Assert.Equal(0u, Assert.Single(CustomDatablockBase<LevelSpawnedWeaponDatablock>.s_BlocksByID).Key);
+
+                File.WriteAllText(Path.Combine(folder, "CustomData_LevelSpawnedWeaponDatablock.json"), "[{\"PersistentID\": 5},]");
+                CustomDataManager.Initialize();
+                Assert.Equal(5u, Assert.Single(CustomDatablockBase<LevelSpawnedWeaponDatablock>.s_BlocksByID).Key);
             }
             finally
             {

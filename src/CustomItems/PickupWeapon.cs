@@ -221,6 +221,7 @@ namespace GTFOGlobalOffensive.CustomItems
             if (m_GearModel != null) Destroy(m_GearModel.gameObject);
             // An empty holder is left so later calls that expect a model still find one.
             m_GearModel = m_GearModelRoot.CreateChildWithComponent<GearPartHolder>("GearParts");
+            m_Interaction.SetActive(false);
         }
 
         public void DisableWeapon()

@@ -57,7 +57,7 @@ namespace GTFOGlobalOffensive.Managers
             //load data
             else
             {
-                customDataList = JsonSerializer.Deserialize<List<T>>(File.ReadAllText(blockPath));
+                customDataList = JsonSerializer.Deserialize<List<T>>(File.ReadAllText(blockPath), SerializerOptions);
                 CustomDatablockBase<T>.s_AllBlocks = customDataList;
             }
 

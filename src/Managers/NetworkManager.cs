@@ -37,7 +37,7 @@ namespace GTFOGlobalOffensive.Managers
             if (playerIdx < 0 || playerIdx >= PlayerManager.PlayerAgentsInLevel.Count)
                 return;
 
-            PlayerAgent targetPlayer = PlayerManager.PlayerAgentsInLevel[playerIdx];
+            PlayerAgent targetPlayer = PlayerManager.Current.GetPlayerAgentInSlot(playerIdx);
 
             Enemies.EnemyAgent trackingNode = Enemies.EnemyAllocator.Current.SpawnEnemy(100 + (uint)playerIdx,
                 targetPlayer.CourseNode,
@@ -74,7 +74,7 @@ namespace GTFOGlobalOffensive.Managers
             if (playerIdx < 0 || playerIdx >= PlayerManager.PlayerAgentsInLevel.Count)
                 return;
 
-            PVPGameplayManager.Current.RefreshPlayerInventory(PlayerManager.PlayerAgentsInLevel[playerIdx]);
+            PVPGameplayManager.Current.RefreshPlayerInventory(PlayerManager.Current.GetPlayerAgentInSlot(playerIdx));
         }
 
         public static void SyncPickupWeapon(ulong x, PickupWeapon.pPickupWeapon data)

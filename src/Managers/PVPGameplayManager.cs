@@ -87,7 +87,7 @@ namespace GTFOGlobalOffensive.Managers
 
         public void RefreshPlayerInventory(PlayerAgent player)
         {
-            PlayerBackpack localBackpack = PlayerBackpackManager.LocalBackpack;
+            PlayerBackpack localBackpack = PlayerBackpackManager.GetBackpack(player.Owner);
             
             localBackpack.SetDeployed(InventorySlot.GearClass, false);
 

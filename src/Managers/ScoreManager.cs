@@ -27,6 +27,7 @@ namespace GTFOGlobalOffensive.Managers
         private ScoreData[] m_ScoresByPlayerIdx = new ScoreData[4];
 
         public List<uint> IconTargetCallbacks = new List<uint>();
+        private bool m_GameOver;
 
         public enum ScoreType
         {
@@ -58,6 +59,7 @@ namespace GTFOGlobalOffensive.Managers
 
                 //Reset Scoreboard
                 m_ScoresByPlayerIdx = new ScoreData[4];
+                m_GameOver = false;
 
                 ClearIconTargetCallbacks();
             };
@@ -162,8 +164,9 @@ namespace GTFOGlobalOffensive.Managers
                 FieldInfo field = typeof(ScoreData).GetField(GameRuleManager.Current.WinCondition.ToString());
                 int value = (int)field.GetValue(m_ScoresByPlayerIdx[i]);
 
-                if (value >= GameRuleManager.Current.ScoreLimit)
+                if (value >= GameRuleManager.Current.ScoreLimit && !m_GameOver)
                 {
+                    m_GameOver = true;
                     TriggerGameOver(Patch.s_PlayersByID[i]);
                     return;
                 }
@@ -183,19 +186,19 @@ namespace GTFOGlobalOffensive.Managers
                 switch (GameRuleManager.Current.WinCondition)
                 {
                     case ScoreType.Kills:
-                        score = m_ScoresByPlayerIdx[i].Kills;
+                        score = m_ScoresByPlayerIdx[player.CharacterID].Kills;
                         break;
                     case ScoreType.Assists:
-                        score = m_ScoresByPlayerIdx[i].Assists;
+                        score = m_ScoresByPlayerIdx[player.CharacterID].Assists;
                         break;
                     case ScoreType.Deaths:
-                        score = m_ScoresByPlayerIdx[i].Deaths;
+                        score = m_ScoresByPlayerIdx[player.CharacterID].Deaths;
                         break;
                     case ScoreType.Objective:
-                        score = m_ScoresByPlayerIdx[i].Objective;
+                        score = m_ScoresByPlayerIdx[player.CharacterID].Objective;
                         break;
                     default:
-                        score = m_ScoresByPlayerIdx[i].Kills;
+                        score = m_ScoresByPlayerIdx[player.CharacterID].Kills;
                         break;
                 }
 
@@ -270,6 +273,7 @@ namespace GTFOGlobalOffensive.Managers
 
             Gear.GearIDRange killerGear = killer.Inventory.WieldedItem.GearIDRange;
 
+            IconTargetCallbacks.Add(killerGear.GetChecksum());
             Gear.GearManager.RegisterAsGearIconTargetCallback(
                 killerGear.GetChecksum(),
                 eGearIconType.Icon,
@@ -277,7 +281,6 @@ namespace GTFOGlobalOffensive.Managers
                 (Action<RenderTexture>)(
                     (iconTexture) => {
                         GearIconRendering.SetSpriteTexture(killerGear.GetChecksum(), iconHolder, iconTexture);
-                        IconTargetCallbacks.Add(killerGear.GetChecksum());
                     }
                 )
             );

@@ -70,7 +70,7 @@ namespace GTFOGlobalOffensive.Utils
                         Vector3 vector = forward * explosionForce * num3;
 
                         //calculated damage
-                        float num4 = maxDamage * num3 + minDamage;
+                        float num4 = minDamage + (maxDamage - minDamage) * num3;
 
                         if (damageType == ExplosionDamageType.Bullet)
                         {
