@@ -59,11 +59,12 @@ namespace GSGOCore.Tests
             try
             {
                 CustomDataManager.Initialize();
-                var written = JsonSerializer.Deserialize<LevelSpawnedWeaponDatablock[]>(File.ReadAllText(Path.Combine(folder, "CustomData_LevelSpawnedWeaponDatablock.json")));
+                var file = Path.Combine(folder, "CustomData_LevelSpawnedWeaponDatablock.json");
+                var written = JsonSerializer.Deserialize<LevelSpawnedWeaponDatablock[]>(File.ReadAllText(file));
                 Assert.Equal(new LevelSpawnedWeaponDatablock().GearJson, Assert.Single(written).GearJson);
                 Assert.Equal(0u, Assert.Single(CustomDatablockBase<LevelSpawnedWeaponDatablock>.s_BlocksByID).Key);
 
-                File.WriteAllText(Path.Combine(folder, "CustomData_LevelSpawnedWeaponDatablock.json"), "[{\"PersistentID\": 5},]");
+                File.WriteAllText(file, "[{\"PersistentID\": 5},]");
                 CustomDataManager.Initialize();
                 Assert.Equal(5u, Assert.Single(CustomDatablockBase<LevelSpawnedWeaponDatablock>.s_BlocksByID).Key);
             }
